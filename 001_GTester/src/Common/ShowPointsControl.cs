@@ -13,11 +13,11 @@ namespace GTester.Common
 	{
 		#region Fields
 
-		static Color CorrectColor = Color.Green;
-		static Color IncorrectColor = Color.Red;
-		static Color PartiallyCorrectColor = Color.YellowGreen;
-		static Color EtalonColor = Color.LightGreen;
-		static Color NoMarkColor = Color.LightGray;
+		internal static Color CorrectColor = Color.Green;
+		internal static Color IncorrectColor = Color.Red;
+		internal static Color PartiallyCorrectColor = Color.YellowGreen;
+		internal static Color EtalonColor = Color.LightGreen;
+		internal static Color NoMarkColor = Color.LightGray;
 
 		private TestDescriptor testDescriptor;
 		private List<TestAnswerDescriptor> testAnswers;

@@ -453,10 +453,10 @@ namespace GTester.Service
 
             thread = new Thread(new ParameterizedThreadStart(InitializeAsync));
             handler = new TaskHandler(thread);
-            thread.Start(handler);
-
             handler.TaskStatus = TaskStatus.InProgress;
             handler.Error = "";
+            thread.Start(handler);
+
             return handler;
         }
 
@@ -480,10 +480,10 @@ namespace GTester.Service
 
             thread = new Thread(new ParameterizedThreadStart(InitializeTeacherAsync));
             handler = new TaskHandler(thread);
-            thread.Start(handler);
-
             handler.TaskStatus = TaskStatus.InProgress;
             handler.Error = "";
+            thread.Start(handler);
+
             return handler;
         }
 
@@ -764,7 +764,7 @@ namespace GTester.Service
 
         public void RemoveStudent(StudentDescriptor student)
         {
-
+            student.RemoveEntry();
         }
         #endregion // registration
 
@@ -860,7 +860,7 @@ namespace GTester.Service
 
                 if (handler == null) return;
                 
-                int steps = 5;
+                int steps = 6;
                 double i = 0;
                 handler.PercentDone = i * 100 / steps;
 

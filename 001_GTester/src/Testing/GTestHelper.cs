@@ -722,7 +722,7 @@ namespace GTester.Testing
             ssService.Delete(page);
         }
 
-        public static ListEntry InsertLine(SpreadsheetsService service, WorksheetEntry document, string[] line)
+        public static ListEntry InsertLine(SpreadsheetsService service, WorksheetEntry document, params string[] line)
         {
             AtomLink listFeedLink = document.Links.FindService("http://schemas.google.com/spreadsheets/2006#listfeed", "application/atom+xml");
             Uri listFeedUri = new Uri(listFeedLink.AbsoluteUri);
