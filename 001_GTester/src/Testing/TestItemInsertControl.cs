@@ -146,6 +146,9 @@ namespace GTester.Testing
 
         private void pContainer_Resize(object sender, EventArgs e)
         {
+            // the designer's layout resizes the panel before an item is set
+            if (testItem == null)
+                return;
             // Small width changes are ignored to avoid rebuilding every control during a
             // drag-resize; a visible horizontal scrollbar always forces a rebuild.
             if (Math.Abs(previousPanelWidth - pContainer.Width) > 10
