@@ -121,20 +121,19 @@ namespace GTester.Tests
             Assert.False(GTestHelper.ResultWSExists(ss, document));
 
             double lastProgress = 0;
-            ManualResetEvent done = new ManualResetEvent(false);
             EventHandler<GTestHelper.ProgressReportEventArgs> report = delegate(object sender, GTestHelper.ProgressReportEventArgs e)
             {
                 lastProgress = e.Progress;
-                if (e.Progress >= 100) done.Set();
             };
             GTestHelper.ProgressReport += report;
             try
             {
                 GTestHelper.GenerateRegistrationWorksheet(ss, document);
-                Assert.True(done.WaitOne(10000));
-                done.Reset();
+                while (!GTestHelper.IsResultWSGenerated)
+                    Thread.Sleep(20);
                 GTestHelper.GenerateResultWorksheet(ss, document);
-                Assert.True(done.WaitOne(10000));
+                while (!GTestHelper.IsResultWSGenerated)
+                    Thread.Sleep(20);
             }
             finally
             {

@@ -125,13 +125,13 @@ namespace Google.GData.Spreadsheets
 
         public SpreadsheetStore(string folder)
         {
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
-                throw new InvalidOperationException("GDATA_STORE does not name a spreadsheet store folder: " + folder);
             this.folder = folder;
         }
 
         public List<string> GetKeys()
         {
+            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+                throw new InvalidOperationException("GDATA_STORE does not name a spreadsheet store folder: " + folder);
             List<string> keys = new List<string>();
             foreach (string file in Directory.GetFiles(folder, "*.xml"))
                 keys.Add(Path.GetFileNameWithoutExtension(file));
