@@ -64,15 +64,16 @@ namespace GTester.Common
 			if (ShowEtalon)
 			{
 				row = new DataGridViewRow();
+				Color etalonColor = ShowColors ? ShowPointsControl.EtalonColor : Color.Empty;
 				double total = 0;
 				foreach (TestItemBase ti in tests)
 					total += ti.Points;
-				AddCell(row, "Еталон", ShowColors ? ShowPointsControl.EtalonColor : Color.Empty);
-				AddCell(row, "", ShowColors ? ShowPointsControl.EtalonColor : Color.Empty);
+				AddCell(row, "Еталон", etalonColor);
+				AddCell(row, "", etalonColor);
 				if (ShowMarks)
-					AddCell(row, Math.Round(total, 1).ToString(), ShowColors ? ShowPointsControl.EtalonColor : Color.Empty);
+					AddCell(row, Math.Round(total, 1).ToString(), etalonColor);
 				foreach (TestItemBase ti in tests)
-					AddCell(row, GetItemText(ti), ShowColors ? ShowPointsControl.EtalonColor : Color.Empty);
+					AddCell(row, GetItemText(ti), etalonColor);
 				row.Frozen = true;
 				dg.Rows.Add(row);
 			}
