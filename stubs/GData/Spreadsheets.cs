@@ -192,10 +192,11 @@ namespace Google.GData.Spreadsheets
             lock (SpreadsheetStore.Sync)
             {
                 StoredSheet sheet = store.Load(address[0]).FindSheet(int.Parse(address[1]));
+                SortedDictionary<int, string> names = sheet.GetColumnNames();
                 for (int row = 2; row <= sheet.Rows; row++)
                 {
                     if (sheet.IsBlankRow(row)) continue;
-                    ListEntry entry = MakeListEntry(sheet, row, query.BaseAddress);
+                    ListEntry entry = MakeListEntry(sheet, names, row, query.BaseAddress);
                     if (filterName == null || entry.Elements.Exists(e => e.LocalName == filterName && e.Value == filterValue))
                         feed.Entries.Add(entry);
                 }
@@ -259,7 +260,7 @@ namespace Google.GData.Spreadsheets
                         int row = (int)sheet.Rows;
                         while (row > 1 && sheet.IsBlankRow(row)) row--;
                         WriteRow(sheet, row + 1, entry as ListEntry);
-                        result = MakeListEntry(sheet, row + 1, uri);
+                        result = MakeListEntry(sheet, sheet.GetColumnNames(), row + 1, uri);
                     }
                     else
                     {
@@ -299,7 +300,7 @@ namespace Google.GData.Spreadsheets
                     {
                         ListEntry row = entry as ListEntry;
                         WriteRow(sheet, row.Row, row);
-                        result = MakeListEntry(sheet, row.Row, entry.FeedUri);
+                        result = MakeListEntry(sheet, sheet.GetColumnNames(), row.Row, entry.FeedUri);
                     }
                     else
                     {
@@ -384,11 +385,11 @@ namespace Google.GData.Spreadsheets
             return entry;
         }
 
-        ListEntry MakeListEntry(StoredSheet sheet, int row, string feedUri)
+        ListEntry MakeListEntry(StoredSheet sheet, SortedDictionary<int, string> names, int row, string feedUri)
         {
             ListEntry entry = NewEntry(new ListEntry(), feedUri);
             entry.Row = row;
-            foreach (KeyValuePair<int, string> column in sheet.GetColumnNames())
+            foreach (KeyValuePair<int, string> column in names)
             {
                 ListEntry.Custom element = new ListEntry.Custom();
                 element.LocalName = column.Value;
