@@ -130,6 +130,7 @@ namespace GTester.Tests
             Assert.Equal(new Point(10, 60), cells[1].Location);
             TestAnswerItem vertex = picture.Answers.Find(a => a.Text == "Вершина");
             cells[0].SelectedItem = vertex;
+            Assert.Equal("Вершина", cells[0].GetItemText(vertex));
             Assert.Equal(1, vertex.Tag);
             cells[1].SelectedItem = vertex;
             Assert.Equal(2, vertex.Tag);

@@ -182,7 +182,11 @@ namespace GTester.Common
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && components != null)
+			{
 				components.Dispose();
+				// under Mono the menu does not dispose its text box, whose finalizer then fails at exit
+				tbComment.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 

@@ -83,6 +83,7 @@ namespace GTester.Testing
                 if (cell.Size.Width > 0)
                     cbx.Width = cell.Size.Width;
                 cbx.Tag = cell;
+                cbx.FormattingEnabled = true;
                 cbx.Format += new ListControlConvertEventHandler(cell_Format);
                 cbx.Items.Add("");
                 foreach (TestAnswerItem answer in testItem.Answers)
