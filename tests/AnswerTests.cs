@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
 using System.Threading;
 using Google.GData.Client;
 using Google.GData.Spreadsheets;
@@ -31,6 +33,7 @@ namespace GTester.Tests
             GroupDescriptor group = service.GetStudentById(SampleStore.Maria).Group;
             List<TestItemBase> items = Clones(test.DecodeTests());
             TestAnswerDescriptor answer = test.GetTestAnswerDescriptor(true, group, SampleStore.Maria.ToString());
+            Assert.Same(answer, test.GetTestAnswerDescriptor(true, group, SampleStore.Maria.ToString()));
             ((TestItemSelect)items[0]).SelectedAnswerItemIndex = items[0].Answers.FindIndex(a => a.Text == "4");
             items[1].Answers[0].Text = "сума";
             ((TestItemOrder)items[3]).Move(items[3].Answers.Find(a => a.Text == "12"), 0);
@@ -101,6 +104,12 @@ namespace GTester.Tests
             Assert.Equal(3, CountRegistrationRows(read));
         }
 
+        /// <summary>The stand-in store's lock: holding it keeps every request waiting.</summary>
+        internal static object StoreLock()
+        {
+            return typeof(SpreadsheetsService).Assembly.GetType("Google.GData.Spreadsheets.SpreadsheetStore").GetField("Sync", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
         static int CountRegistrationRows(TestDescriptor test)
         {
             WorksheetEntry sheet = test.GetRegistrationSheet();
@@ -121,9 +130,11 @@ namespace GTester.Tests
             Assert.False(GTestHelper.ResultWSExists(ss, document));
 
             double lastProgress = 0;
+            Exception lastError = null;
             EventHandler<GTestHelper.ProgressReportEventArgs> report = delegate(object sender, GTestHelper.ProgressReportEventArgs e)
             {
                 lastProgress = e.Progress;
+                lastError = e.Error;
             };
             GTestHelper.ProgressReport += report;
             try
@@ -131,9 +142,24 @@ namespace GTester.Tests
                 GTestHelper.GenerateRegistrationWorksheet(ss, document);
                 while (!GTestHelper.IsResultWSGenerated)
                     Thread.Sleep(20);
-                GTestHelper.GenerateResultWorksheet(ss, document);
+                // While the store is busy, as a slow network would keep it, the sheet is not done.
+                lock (StoreLock())
+                {
+                    GTestHelper.GenerateResultWorksheet(ss, document);
+                    Thread.Sleep(200);
+                    Assert.False(GTestHelper.IsResultWSGenerated);
+                }
                 while (!GTestHelper.IsResultWSGenerated)
                     Thread.Sleep(20);
+                Assert.Null(lastError);
+
+                // A question sheet that can't be read leaves the answers sheet as it was and says so.
+                WorksheetEntry questions = GTestHelper.GetQuestionWorksheet(document.Worksheets);
+                GTestHelper.DeletePage(ss, questions);
+                GTestHelper.UpdateResultsWorksheet(ss, document, questions, GTestHelper.GetResultWorksheet(document.Worksheets));
+                while (!GTestHelper.IsResultWSGenerated)
+                    Thread.Sleep(20);
+                Assert.NotNull(lastError);
             }
             finally
             {
@@ -153,8 +179,11 @@ namespace GTester.Tests
             Assert.True(expected >= 1);
             Assert.Equal(expected, GTestHelper.SubmitResult(ss, document, result, "учень"));
             ListQuery query = new ListQuery(answers.Links.FindService(GDataSpreadsheetsNameTable.ListRel, null).AbsoluteUri);
-            query.SpreadsheetQuery = "кодшколи=учень";
-            Assert.Single(ss.Query(query).Entries);
+            query.SpreadsheetQuery = "еталон=учень";
+            ListEntry row = (ListEntry)Assert.Single(ss.Query(query).Entries);
+            Assert.Equal("", row.Elements[0].Value);
+            Assert.Equal(expected.ToString(CultureInfo.InvariantCulture), row.Elements[5].Value);
+            Assert.Equal("сума", row.Elements[11].Value);
 
             TestDescriptor read = SampleStore.Reopen().GetTestDescriptorByName(SampleStore.MathTest);
             read.UpdateRegisterInformation();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using GTester.Common;
 using GTester.Service;
@@ -32,6 +33,11 @@ namespace GTester.Tests
             form.Controls.Add(view);
             form.Show();
             return view;
+        }
+
+        static void Raise(Control control, string mouseEvent)
+        {
+            typeof(Control).GetMethod(mouseEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 15, 15, 0) });
         }
 
         static List<TestItemBase> Items()
@@ -94,6 +100,10 @@ namespace GTester.Tests
             Assert.Equal(2, gaps.Count);
             gaps.Find(t => (int)t.Tag == 1).Text = "360";
             Assert.Equal("360", items[2].Answers[1].Text);
+            // A gap with no stored answer takes the typing and keeps nothing.
+            items[2].Answers.RemoveAt(1);
+            gaps.Find(t => (int)t.Tag == 1).Text = "180";
+            Assert.Single(items[2].Answers);
         }
 
         [Fact]
@@ -123,6 +133,15 @@ namespace GTester.Tests
             SplitContainer split = Find<SplitContainer>(view, "splitContainer1");
             Assert.Contains(Children<Label>(split.Panel1.Controls[1]), l => l.Text == "Коло");
             Assert.Equal(3, Children<Label>(split.Panel2).Count);
+            // A move reported by another label than the pressed one ends the drag and moves nothing.
+            List<Label> loose = Children<Label>(split.Panel2);
+            Raise(loose[0], "OnMouseDown");
+            Raise(loose[1], "OnMouseMove");
+            Raise(loose[1], "OnMouseUp");
+            Assert.Equal(3, Children<Label>(split.Panel2).Count);
+            // With the item taken away, resizing the control does not reach for it.
+            ((TestItemCategorizeControl)view).TestItem = null;
+            view.Height += 40;
 
             TestItemPicCategorize picture = (TestItemPicCategorize)items[6];
             view = Show(picture, true);
@@ -176,6 +195,10 @@ namespace GTester.Tests
             Assert.Equal("16", grid.Rows[0].Cells[2].Value);
             Assert.Equal("14", grid.Rows[1].Cells[2].Value);
             Assert.Equal(0d, grid.Rows[1].Cells[3].Value);
+
+            // A test whose questions were never decoded shows no etalon row.
+            points.Initialize(SampleStore.Reopen().GetTestDescriptorByName(SampleStore.MathTest), new List<TestAnswerDescriptor>());
+            Assert.Equal(0, grid.Rows.Count);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using Google.GData.Spreadsheets;
 using GTester.Service;
@@ -29,6 +30,13 @@ namespace GTester.Tests
             Assert.Equal(2, service.GetStudentsByGroup(service.GetGroupByName("kyiv-1", "5-а")).Count);
             Assert.Equal(3, service.GetStudentsByTeacherIdAndTestSetCode("t1", 1).Count);
             Assert.Equal(4, service.GetStudentsByTeacherId("t1").Count);
+
+            // A student of an unknown group is left out, and the students after it still load.
+            string registration = Path.Combine(Environment.GetEnvironmentVariable("GDATA_STORE"), "registration.xml");
+            File.WriteAllText(registration, File.ReadAllText(registration).Replace("5-А</cell><cell n=\"4\">Бондар", "5-Я</cell><cell n=\"4\">Бондар"));
+            TestService other = SampleStore.Reopen();
+            Assert.Null(other.GetStudentById(SampleStore.Maria));
+            Assert.NotNull(other.GetStudentById(SampleStore.Iryna));
         }
 
         [Fact]
@@ -36,7 +44,14 @@ namespace GTester.Tests
         {
             SampleStore.Copy();
             TestService service = new TestService();
-            TaskHandler handler = service.InitializeAsync();
+            TaskHandler handler;
+            // While the worker waits on the store, as on a slow network, no second one starts.
+            lock (AnswerTests.StoreLock())
+            {
+                handler = service.InitializeAsync();
+                Thread.Sleep(200);
+                Assert.Equal(TaskStatus.Failed, service.InitializeTeachersAsync().TaskStatus);
+            }
             while (handler.TaskStatus == TaskStatus.InProgress)
                 Thread.Sleep(10);
             Assert.Equal(TaskStatus.Succeed, handler.TaskStatus);
@@ -92,12 +107,19 @@ namespace GTester.Tests
         public void RegisterTestAddsAStoredSpreadsheetToATestSet()
         {
             TestService service = SampleStore.Open();
-            SpreadsheetEntry physics = null;
+            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("GDATA_STORE"), "chemistry.xml"), "<spreadsheet title=\"Хімія 8 клас\"/>");
+            SpreadsheetEntry physics = null, chemistry = null;
             foreach (SpreadsheetEntry entry in service.SpreadsheetsService.Query(new SpreadsheetQuery()).Entries)
+            {
                 if (entry.Title.Text == "Фізика 7 клас") physics = entry;
+                if (entry.Title.Text == "Хімія 8 клас") chemistry = entry;
+            }
             service.RegisterTest(service.GetTestSetById(2), physics);
+            service.RegisterTest(service.GetTestSetById(2), chemistry);
 
-            TestDescriptor test = SampleStore.Reopen().GetTestDescriptorByName("фізика 7 клас");
+            TestService other = SampleStore.Reopen();
+            Assert.Equal(3, other.GetTestDescriptorByName("хімія 8 клас").TestId);
+            TestDescriptor test = other.GetTestDescriptorByName("фізика 7 клас");
             Assert.Equal(2, test.TestId);
             Assert.Equal(2, test.TestSetId);
             Assert.Single(test.DecodeTests());

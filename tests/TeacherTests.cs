@@ -197,8 +197,12 @@ namespace GTester.Tests
             TestService other = SampleStore.Reopen();
             other.RegisterSchool("odesa-3", "Одеська школа №3", "Одеса");
             other.RegisterGroup("t1", "odesa-3", 1, "9-Г");
+            Choose(form, "kyiv-1", "5-Б");
+            OpenMathTest(form);
             Call(form, "miUpdateSchools_Click");
             Assert.Equal(3, Find<ComboBox>(form, "cbxCurrentSchool").Items.Count);
+            // The school and group are chosen anew, so the open test is closed.
+            Assert.False(Find<SplitContainer>(form, "scTestView").Visible);
             form.Close();
         }
 

@@ -54,6 +54,13 @@ namespace GTester.Tests
             Assert.Equal(2, RoundTrip(item, 0).Points);
             Choose(item, "5");
             Assert.Equal(0, RoundTrip(item, 0).Points);
+
+            // An answer with spaces round it is saved trimmed and still found when read back.
+            TestItemSelect spaced = (TestItemSelect)etalon[0].Clone();
+            spaced.Answers.Find(a => a.Text == "5").Text = " 5 ";
+            item = (TestItemSelect)spaced.Clone();
+            Choose(item, " 5 ");
+            Assert.Equal(" 5 ", TestItemBase.DeserializeTest(spaced, item.SerializeTest(spaced).SerializedCells.ToArray()).ToString());
         }
 
         [Fact]

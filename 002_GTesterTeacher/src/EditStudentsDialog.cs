@@ -95,6 +95,7 @@ namespace GTester.Teacher
 			this.cmsStudent.Name = "cmsStudent";
 			this.cmsStudent.Size = new Size(158, 76);
 			this.cmsStudent.Opening += new CancelEventHandler(this.cmsStudent_Opening);
+			this.cmsStudent.Closed += new ToolStripDropDownClosedEventHandler(this.cmsStudent_Closed);
 			// 
 			// miAddStudent
 			// 
@@ -431,6 +432,13 @@ namespace GTester.Teacher
 			// they also run from double-click and the Delete shortcut.
 			miRemoveStudent.Enabled = lvStudents.SelectedItems.Count > 0;
 			miEdit.Enabled = lvStudents.SelectedItems.Count > 0;
+		}
+		
+		private void cmsStudent_Closed (object sender, ToolStripDropDownClosedEventArgs e)
+		{
+			// The Delete shortcut works only through an enabled item; its handler checks the
+			// selection itself.
+			miRemoveStudent.Enabled = true;
 		}
 		
 		private void btnOk_Click (object sender, EventArgs e)

@@ -315,6 +315,8 @@ namespace GTester.Teacher {
                     }
                     MessageBox.Show("Групу створено успішно", "Інформація",
                         MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    // As in miUpdateSchools_Click, the rebuild clears the choice an open test needs.
+                    CloseTesting();
                     InitializeSchoolsAndGroups();
                 }
             }
@@ -332,7 +334,9 @@ namespace GTester.Teacher {
             try {
                 Cursor = Cursors.WaitCursor;
                 // Schools are refreshed before groups, then both lists are rebuilt from the fresh
-                // data.
+                // data. The rebuild clears the chosen school and group, so an open test is closed
+                // first.
+                CloseTesting();
                 testService.RefreshSchools();
                 testService.RefreshGroups();
                 InitializeSchoolsAndGroups();

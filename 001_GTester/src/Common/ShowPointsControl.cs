@@ -63,7 +63,7 @@ namespace GTester.Common
 
 			DataGridViewRow row = null;
 			DataGridViewTextBoxCell cell = null;
-			if (ShowEtalon)
+			if (ShowEtalon && tests != null)
 			{
 				row = new DataGridViewRow();
 				cell = new DataGridViewTextBoxCell() { Value = "Еталон" };

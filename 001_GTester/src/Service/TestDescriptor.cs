@@ -223,7 +223,16 @@ namespace GTester.Service
             // service culture.
             string[] values = new string[] { group.SchoolCode.ToLower().Trim(), group.Name, name, DateTime.Now.ToString(TestService.DefaultCultureInfo) };
             var listEntry = GTestHelper.InsertLine(service.SpreadsheetsService, wsEntry, values);
-            return new TestAnswerDescriptor(this) { StartTime = DateTime.Now, ListEntry = listEntry };
+            var newAnswer = new TestAnswerDescriptor(this) { StartTime = DateTime.Now, ListEntry = listEntry, Username = name, Group = group };
+            // A loaded cache gets the new row too, so the next call reuses it instead of adding
+            // another one.
+            if (CachedAnswers)
+            {
+                if (!groupIdToTestAnswerMap.ContainsKey(group.GetGroupId()))
+                    groupIdToTestAnswerMap.Add(group.GetGroupId(), new List<TestAnswerDescriptor>());
+                groupIdToTestAnswerMap[group.GetGroupId()].Add(newAnswer);
+            }
+            return newAnswer;
         }
 
         /// <summary>

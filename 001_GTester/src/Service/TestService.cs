@@ -177,7 +177,7 @@ namespace GTester.Service
                 // bind student with group
                 GroupDescriptor group = GetGroupByName(row.Elements[1].Value, row.Elements[2].Value);
                     
-                if (group == null) return;
+                if (group == null) continue;
 
                 StudentDescriptor student = new StudentDescriptor(group, Id, row.Elements[3].Value);
                 student.ListEntry = row;
@@ -348,7 +348,7 @@ namespace GTester.Service
 
             foreach (ListEntry row in feed.Entries)
             {
-                if (row.Elements.Count < 3) return;
+                if (row.Elements.Count < 3) continue;
 
                 SchoolDescriptor school = new SchoolDescriptor(this);
 
@@ -695,6 +695,8 @@ namespace GTester.Service
 
             GTestHelper.InsertLine(ssService, worksheet, 
                 maxTestId.ToString(), testSet.SetId.ToString(), testName);
+            // The cached map gets the new test too, so the next one takes the following id.
+            nameToTestDescriptorMap[testName] = new TestDescriptor(this) { TestId = maxTestId, TestSetId = testSet.SetId, Name = testName, Spreadsheet = test };
         }
 
         public bool RegisterTeacher(TeacherDescriptor teacher)
@@ -918,8 +920,7 @@ namespace GTester.Service
         {
             get
             {
-                return thread != null && (thread.ThreadState == System.Threading.ThreadState.Running
-                    || thread.ThreadState == System.Threading.ThreadState.Suspended);
+                return thread != null && thread.IsAlive;
             }
         }
 

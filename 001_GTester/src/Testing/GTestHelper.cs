@@ -88,8 +88,13 @@ namespace GTester.Testing
 
         static void OnResultPageGenerationProgress(double progress)
         {
+            OnResultPageGenerationProgress(progress, null);
+        }
+
+        static void OnResultPageGenerationProgress(double progress, Exception error)
+        {
             if (progressReport != null)
-                progressReport(null, new ProgressReportEventArgs(progress));
+                progressReport(null, new ProgressReportEventArgs(progress) { Error = error });
         }
         #endregion event to report background progress
 
@@ -268,9 +273,9 @@ namespace GTester.Testing
         /// </summary>
         public static void AbortBackgroundProcess()
         {
-            // Thread.Abort throws NullReferenceException here if no background work has been
-            // started yet.
-            fillAnswerWSSheet.Abort();
+            // Nothing to abort when no background work has been started yet.
+            if (fillAnswerWSSheet != null)
+                fillAnswerWSSheet.Abort();
         }
 
         static WorksheetEntry CreateResultWorksheet(SpreadsheetsService ssService, SpreadsheetEntry document, int rowsCount, int columnsCount)
@@ -282,6 +287,7 @@ namespace GTester.Testing
 
         static void UpdateResultWorksheet(Object paramlist)
         {
+            Exception error = null;
             try
             {
                 if (!(paramlist is Object[]))
@@ -365,12 +371,13 @@ namespace GTester.Testing
             }
             catch (Exception ex)
             {
+                error = ex;
             }
             finally
             {
-                // Listeners always receive 100 when the thread ends, even after an exception, so
-                // the UI never waits on a stalled bar.
-                OnResultPageGenerationProgress(100.0);
+                // Listeners always receive 100 when the thread ends, so the UI never waits on a
+                // stalled bar; after an exception the report carries it as Error.
+                OnResultPageGenerationProgress(100.0, error);
             }
         }
 
@@ -433,9 +440,9 @@ namespace GTester.Testing
 
                 OnResultPageGenerationProgress(100.0);
             }
-            catch
+            catch (Exception ex)
             {
-                OnResultPageGenerationProgress(100.0);
+                OnResultPageGenerationProgress(100.0, ex);
             }
         }
 
@@ -490,9 +497,9 @@ namespace GTester.Testing
                 }
                 OnResultPageGenerationProgress(100.0);
             }
-            catch
+            catch (Exception ex)
             {
-                OnResultPageGenerationProgress(100.0);
+                OnResultPageGenerationProgress(100.0, ex);
             }
         }
 
@@ -600,10 +607,9 @@ namespace GTester.Testing
         {
             get
             {
-                // This is true once a started thread has left the Running state. It is false while
-                // the thread runs and before any thread has been started.
-                return (fillAnswerWSSheet != null) &&
-                       !(fillAnswerWSSheet.ThreadState == ThreadState.Running);
+                // This is true once a started thread has ended. It is false while the thread runs or
+                // waits, and before any thread has been started.
+                return (fillAnswerWSSheet != null) && !fillAnswerWSSheet.IsAlive;
             }
         }
 
@@ -677,21 +683,21 @@ namespace GTester.Testing
             
             ListEntry tuple = new ListEntry();
             ListEntry.Custom column = new ListEntry.Custom();
-            // Row cells are laid out by position against the template's columns: element 0 gets
-            // the user name, element 1 the total formula, and then each item gets its points
-            // followed by each of its serialized cells.
-            column.LocalName = schoolEntry.Elements[0].LocalName;
+            // Row cells are laid out as in the answers sheet: element 2 (the etalon name column)
+            // gets the user name, element 5 the total formula, and item i its points in element
+            // 6 + 3*i and its joined answer two elements further on.
+            column.LocalName = schoolEntry.Elements[2].LocalName;
             column.Value = Username;
             tuple.Elements.Add(column);
 
             column = new ListEntry.Custom();
-            column.LocalName = schoolEntry.Elements[1].LocalName;
+            column.LocalName = schoolEntry.Elements[5].LocalName;
             column.Value = GenerateTotalScoreFormula(testResults.Count);
             tuple.Elements.Add(column);
 
             CultureInfo invariantCI = GTester.Service.TestService.DefaultCultureInfo;
-            int idx = 2;
-            for (int i = 0; i < testResults.Count; i++)
+            int idx = 6;
+            for (int i = 0; i < testResults.Count; i++, idx += 3)
             {
                 // Results are paired with Etalon by index, so testResults must be in the same
                 // order as the decoded etalon and must not be longer than it.
@@ -699,18 +705,15 @@ namespace GTester.Testing
                 if (item != null)
                 {
                     column = new ListEntry.Custom();
-                    column.LocalName = schoolEntry.Elements[idx++].LocalName;
+                    column.LocalName = schoolEntry.Elements[idx].LocalName;
                     column.Value = item.Points.ToString(invariantCI);
                     gainedTotalScore += item.Points;
 
                     tuple.Elements.Add(column);
-                    for (int j = 0; j < item.SerializedCells.Count; j++)
-                    {
-                        column = new ListEntry.Custom();
-                        column.LocalName = schoolEntry.Elements[idx++].LocalName;
-                        column.Value = item.SerializedCells[j];
-                        tuple.Elements.Add(column);
-                    }
+                    column = new ListEntry.Custom();
+                    column.LocalName = schoolEntry.Elements[idx + 2].LocalName;
+                    column.Value = SerializeTestAnswer(item);
+                    tuple.Elements.Add(column);
                 }
             }
             ssService.Insert(listFeedUri, tuple);
@@ -908,6 +911,11 @@ namespace GTester.Testing
             }
 
             public double Progress { get; set; }
+
+            /// <summary>
+            /// The exception that stopped the background work, on its last report; null otherwise.
+            /// </summary>
+            public Exception Error { get; set; }
         }
         #endregion ProgressReportEventArgs
         #endregion Helper-classes

@@ -57,6 +57,8 @@ namespace GTester.Testing
         {
             lblPoints.Text = "";
             lblQuestion.Text = "";
+            // ShowTask attaches the handler again for the new item; with no item it must not run.
+            splitContainer1.Panel1.Resize -= new EventHandler(categoryPanel_Resize);
 
             if (testItem == null)
                 return;
@@ -74,8 +76,15 @@ namespace GTester.Testing
             Panel packagePanel = splitContainer1.Panel1;
             Panel answerPanel = splitContainer1.Panel2;
 
+            // The old panels and labels are disposed and forgotten, so rebuilding leaks nothing.
+            Control[] removed = new Control[packagePanel.Controls.Count + answerPanel.Controls.Count];
+            packagePanel.Controls.CopyTo(removed, 0);
+            answerPanel.Controls.CopyTo(removed, packagePanel.Controls.Count);
+            groupsToAnswers.Clear();
             packagePanel.Controls.Clear();
             answerPanel.Controls.Clear();
+            foreach (Control control in removed)
+                control.Dispose();
 
             if (testItem.Categories.Count == 0)
                 return;
@@ -117,8 +126,7 @@ namespace GTester.Testing
                 packagePanel.Controls.Add(categoryPanel);
             }
 
-            // ShowTask attaches this on every call, so after repeated calls the handler runs more
-            // than once per resize.
+            // UpdateTest detaches it first, so it runs once per resize.
             packagePanel.Resize += new EventHandler(categoryPanel_Resize);
 
             int labelsPosition = 1;
@@ -350,7 +358,10 @@ namespace GTester.Testing
             Label label = sender as Label;
 
             if (label != curDraggedLabel)
+            {
                 ClearDragging();
+                return;
+            }
 
 
             try
@@ -383,7 +394,7 @@ namespace GTester.Testing
                         // between the split panels and be drawn above them.
                         parentPanel.Controls.Remove(label);
 
-                        label.Location = parent.PointToClient(parentPanel.PointToScreen(label.Location));
+                        label.Location = PointToClient(parentPanel.PointToScreen(label.Location));
                         Controls.Add(label);
 
                         curDraggedLabelsParentPanel = parentPanel;

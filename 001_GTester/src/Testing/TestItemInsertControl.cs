@@ -140,7 +140,10 @@ namespace GTester.Testing
         void tbx_TextChanged(object sender, EventArgs e)
         {
             int index = (int)(sender as TextBox).Tag;
-            // Tag holds the gap index, so each box writes straight into its own answer.
+            // Tag holds the gap index, so each box writes straight into its own answer; as in
+            // ShowTask, a gap without a stored answer keeps nothing.
+            if (index >= testItem.Answers.Count)
+                return;
             testItem.Answers[index].Text = (sender as TextBox).Text;
         }
 
@@ -160,7 +163,11 @@ namespace GTester.Testing
                     if (control is TextBox)
                         (control as TextBox).TextChanged -= new EventHandler(tbx_TextChanged);
 
+                Control[] removed = new Control[pContainer.Controls.Count];
+                pContainer.Controls.CopyTo(removed, 0);
                 pContainer.Controls.Clear();
+                foreach (Control control in removed)
+                    control.Dispose();
 
                 ShowTask();
                 previousPanelWidth = pContainer.Width;

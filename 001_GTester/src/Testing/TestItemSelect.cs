@@ -85,7 +85,8 @@ namespace GTester.Testing
         internal override void DeserializeTest(string[] serializedTest)
         {
             for (int i = 0; i < Answers.Count; i++)
-                if (Answers[i].Text.Equals(serializedTest[0]))
+                // The saved text was trimmed by SerializeTest.
+                if (Answers[i].Text.Trim().Equals(serializedTest[0]))
                 {
                     SelectedAnswerItemIndex = i;
                     break;

@@ -38,7 +38,11 @@ namespace GTester.Testing
         {
             lblPoints.Text = "";
             lblQuestion.Text = "";
+            Control[] removed = new Control[pAnswers.Controls.Count];
+            pAnswers.Controls.CopyTo(removed, 0);
             pAnswers.Controls.Clear();
+            foreach (Control control in removed)
+                control.Dispose();
             if (testItem == null) return;
             testItem.PrepareTest(Randomize);
             lblQuestion.Text = testItem.Queston;
