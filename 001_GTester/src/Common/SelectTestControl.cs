@@ -16,7 +16,6 @@ namespace GTester.Common
 		private ColumnHeader chDeadline;
 		private TestService testService;
 		private GroupDescriptor group;
-		private EventHandler selectedTestChanged;
 
 		protected override void Dispose(bool disposing)
 		{
@@ -142,43 +141,16 @@ namespace GTester.Common
 
 		private bool TestInfoIsValid(TestRegisterInformation testInfo)
 		{
-			return ((testInfo != null)) && (testInfo.CanViewMarks || testInfo.CanPassTest);
+			return (testInfo != null) && (testInfo.CanViewMarks || testInfo.CanPassTest);
 		}
 
-		public event EventHandler SelectedTestChanged
-		{
-			add
-			{
-				EventHandler old;
-				EventHandler current = selectedTestChanged;
-				// Lock-free subscribe: if another thread changed the field between the read and
-				// the swap, the combine is retried on the new value.
-				do
-				{
-					old = current;
-					EventHandler comb = (EventHandler)Delegate.Combine(old, value);
-					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref selectedTestChanged, comb, old);
-				} while (current != old);
-			}
-
-			remove
-			{
-				EventHandler old;
-				EventHandler current = selectedTestChanged;
-				do
-				{
-					old = current;
-					EventHandler comb = (EventHandler)Delegate.Remove(old, value);
-					current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref selectedTestChanged, comb, old);
-				} while (current != old);
-			}
-		}
+		public event EventHandler SelectedTestChanged;
 
 		protected void OnSelectedTestChanged()
 		{
 			// Copied to a local so an unsubscribe between the null check and the call cannot leave
 			// a null delegate to invoke.
-			var handler = selectedTestChanged;
+			var handler = SelectedTestChanged;
 			if (handler != null)
 				handler(this, EventArgs.Empty);
 		}
@@ -189,7 +161,7 @@ namespace GTester.Common
 			{
 				// Null when nothing is selected. MultiSelect is off, so there is at most one
 				// selected item.
-				return ((lvTests.SelectedItems.Count > 0)) ? (lvTests.SelectedItems[0].Tag as TestRegisterInformation) : (null);
+				return (lvTests.SelectedItems.Count > 0) ? (lvTests.SelectedItems[0].Tag as TestRegisterInformation) : null;
 			}
 		}
 

@@ -55,36 +55,10 @@ namespace GTester.Testing
 
         #region event to report background progress
 
-        static EventHandler<ProgressReportEventArgs> progressReport;
-
         /// <summary>
         /// Occurs when progress is changed.
         /// </summary>
-        public static event EventHandler<ProgressReportEventArgs> ProgressReport
-        {
-            add
-            {
-                EventHandler<ProgressReportEventArgs> handler = progressReport;
-                EventHandler<ProgressReportEventArgs> newHandler;
-                do
-                {
-                    newHandler = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref progressReport, newHandler + value, newHandler);
-                }
-                while (handler != newHandler);
-            }
-            remove
-            {
-                EventHandler<ProgressReportEventArgs> handler = progressReport;
-                EventHandler<ProgressReportEventArgs> newHandler;
-                do
-                {
-                    newHandler = handler;
-                    handler = System.Threading.Interlocked.CompareExchange(ref progressReport, newHandler - value, newHandler);
-                }
-                while (handler != newHandler);
-            }
-        }
+        public static event EventHandler<ProgressReportEventArgs> ProgressReport;
 
         static void OnResultPageGenerationProgress(double progress)
         {
@@ -93,8 +67,8 @@ namespace GTester.Testing
 
         static void OnResultPageGenerationProgress(double progress, Exception error)
         {
-            if (progressReport != null)
-                progressReport(null, new ProgressReportEventArgs(progress) { Error = error });
+            if (ProgressReport != null)
+                ProgressReport(null, new ProgressReportEventArgs(progress) { Error = error });
         }
         #endregion event to report background progress
 
