@@ -46,10 +46,10 @@ namespace GTester.Service
         private void CacheSheets()
         {
             if (Spreadsheet == null) return;
-            AtomLink listFeedLink = Spreadsheet.Links.FindService(GDataSpreadsheetsNameTable.WorksheetRel,
-                                                                  "application/atom+xml");
+            AtomLink worksheetFeedLink = Spreadsheet.Links.FindService(GDataSpreadsheetsNameTable.WorksheetRel,
+                                                                       "application/atom+xml");
             // Create a query for the worksheet feed
-            var wsQuery = new WorksheetQuery(listFeedLink.HRef.Content);
+            var wsQuery = new WorksheetQuery(worksheetFeedLink.HRef.Content);
             wsFeed = service.SpreadsheetsService.Query(wsQuery);
 
             // Keys are trimmed and lower-cased titles, so every lookup must normalise the same

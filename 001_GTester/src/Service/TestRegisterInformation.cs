@@ -59,7 +59,7 @@ namespace GTester.Service
                 ListEntry.Elements[6].Value = IsInTestingMode.ToString();
                 // The updated entry returned by the service replaces the old one, so later saves
                 // work from the entry the service sent back.
-                ListEntry = (ListEntry)ParentTest.service.SpreadsheetsService.Update(ListEntry);
+                ListEntry = ParentTest.service.SpreadsheetsService.Update(ListEntry);
             }
             else
             {

@@ -117,7 +117,7 @@ namespace GTester.Testing
             string	currentQuestion = "";
             double	currentPoints	= 0;
             TestItemBase currentItem = null;
-            int invalidRow = -1;
+            int invalidGroup = -1;
             try
             {
                 CellQuery wsCellQuery = new CellQuery(testWorksheet.CellFeedLink);
@@ -128,32 +128,32 @@ namespace GTester.Testing
                     // Question rows come in blocks of ten sheet rows: Row / 10 picks the block and
                     // Row % 10 the line within it. For example, row 23 is line 3 of block 2, and
                     // row 31 is line 1 (the header) of block 3.
-                    int row1   = (int)entry.Row % 10;
+                    int rowInBlock = (int)entry.Row % 10;
                     int group  = (int)entry.Row / 10;
                     // Once a block's header has a bad points value or an unknown type, every other
                     // cell of that block is skipped. The next block starts parsing again because
                     // its group number is different.
-                    if (group != invalidRow)
+                    if (group != invalidGroup)
                     {
                         // Header line, column 1: the question text. It is kept until column 3 of
                         // the same header line creates the item.
-                        if (entry.Column == 1 && 1 == row1)
+                        if (entry.Column == 1 && 1 == rowInBlock)
                         {
                             currentQuestion = entry.Value;
                             continue;
                         }
-                        if (entry.Column == 2 && 1 == row1)
+                        if (entry.Column == 2 && 1 == rowInBlock)
                         {
                             // If the points value does not parse, the block is marked invalid. The
                             // following cells of the header line are then skipped, so no item is
                             // created for this block.
                             if (!double.TryParse(entry.Value, out currentPoints))
                             {
-                                invalidRow = group;
+                                invalidGroup = group;
                             }
                             continue;
                         }
-                        if (entry.Column == 3 && 1 == row1)
+                        if (entry.Column == 3 && 1 == rowInBlock)
                         {
                             // Column 3 of the header line names the item type. It is matched
                             // case-insensitively against the descriptors by TestItemFactory.
@@ -170,7 +170,7 @@ namespace GTester.Testing
                             }
                             else
                             {
-                                invalidRow = group;
+                                invalidGroup = group;
                                 continue;
                             }
                         }
@@ -179,7 +179,7 @@ namespace GTester.Testing
                         // Cells that come before any item has been created are dropped.
                         if (currentItem != null)
                         {
-                            currentItem.AquireString(row1, column, entry.Value);
+                            currentItem.AquireString(rowInBlock, column, entry.Value);
                         }
                     }
                 }
@@ -191,7 +191,7 @@ namespace GTester.Testing
                     Etalon.Add(item.Clone());
                 }
             }
-            catch (Exception ex)
+            catch
             {
                 // Any failure during the query or parsing gives null rather than a partial list.
                 // Etalon is then left as it was before the call.
@@ -213,14 +213,14 @@ namespace GTester.Testing
                     return;
                 GenerateResultWorksheet(ssService, wsFeed, document);
             }
-            catch (Exception e1)
+            catch
             {
             }
         }
 
         public static void GenerateResultWorksheet(SpreadsheetsService ssService, SpreadsheetEntry document)
         {
-            AtomLink link = document.Links.FindService("http://schemas.google.com/spreadsheets/2006#worksheetsfeed", "application/atom+xml");
+            AtomLink link = document.Links.FindService(GDataSpreadsheetsNameTable.WorksheetRel, "application/atom+xml");
             WorksheetQuery wsQuery = new WorksheetQuery(link.HRef.Content);
             WorksheetFeed wsFeed = ssService.Query(wsQuery);
             GenerateResultWorksheet(ssService, wsFeed, document);
@@ -480,7 +480,7 @@ namespace GTester.Testing
         private static void UpdateCell(SpreadsheetsService ssService, Uri cellInsertUri, Dictionary<string, CellEntry> keyToCellMap, int column, string value)
         {
             // Every header value is written to both row 1 and row 2. In the answer sheet, row 2
-            // then becomes the row whose "етalon" column equals EtalonName, which SubmitResult
+            // then becomes the row whose etalon-name column equals EtalonName, which SubmitResult
             // looks up.
             UpdateCell(ssService, cellInsertUri, keyToCellMap, 1, column, value);
             UpdateCell(ssService, cellInsertUri, keyToCellMap, 2, column, value);
@@ -591,7 +591,7 @@ namespace GTester.Testing
         {
             try
             {
-                AtomLink link = document.Links.FindService("http://schemas.google.com/spreadsheets/2006#worksheetsfeed", "application/atom+xml");
+                AtomLink link = document.Links.FindService(GDataSpreadsheetsNameTable.WorksheetRel, "application/atom+xml");
                 WorksheetQuery wsQuery = new WorksheetQuery(link.HRef.Content);
                 WorksheetFeed wsFeed = ssService.Query(wsQuery);
                 WorksheetEntry worksheet = GetResultWorksheet(wsFeed);
@@ -636,7 +636,7 @@ namespace GTester.Testing
                     throw new Exception("Не вдалося дочекатися до завершення створення сторінки результатів!");
             }
 
-            AtomLink link = document.Links.FindService("http://schemas.google.com/spreadsheets/2006#worksheetsfeed", "application/atom+xml");
+            AtomLink link = document.Links.FindService(GDataSpreadsheetsNameTable.WorksheetRel, "application/atom+xml");
             WorksheetQuery wsQuery = new WorksheetQuery(link.HRef.Content);
             WorksheetFeed wsFeed = ssService.Query(wsQuery);
             WorksheetEntry worksheet = GetResultWorksheet(wsFeed);
@@ -645,7 +645,7 @@ namespace GTester.Testing
 
             double gainedTotalScore = 0;
 
-            AtomLink listFeedLink = worksheet.Links.FindService("http://schemas.google.com/spreadsheets/2006#listfeed", "application/atom+xml");
+            AtomLink listFeedLink = worksheet.Links.FindService(GDataSpreadsheetsNameTable.ListRel, "application/atom+xml");
             Uri listFeedUri = new Uri(listFeedLink.AbsoluteUri);
             ListQuery lquery = new ListQuery(listFeedLink.AbsoluteUri);
             // The list-feed query selects the template row whose column named after EtalonName
@@ -699,9 +699,9 @@ namespace GTester.Testing
             ssService.Delete(page);
         }
 
-        public static ListEntry InsertLine(SpreadsheetsService service, WorksheetEntry document, params string[] line)
+        public static ListEntry InsertLine(SpreadsheetsService service, WorksheetEntry worksheet, params string[] line)
         {
-            AtomLink listFeedLink = document.Links.FindService("http://schemas.google.com/spreadsheets/2006#listfeed", "application/atom+xml");
+            AtomLink listFeedLink = worksheet.Links.FindService(GDataSpreadsheetsNameTable.ListRel, "application/atom+xml");
             Uri listFeedUri = new Uri(listFeedLink.AbsoluteUri);
 
             ListQuery query = new ListQuery(listFeedLink.AbsoluteUri);
