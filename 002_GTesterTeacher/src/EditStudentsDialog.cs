@@ -195,7 +195,7 @@ namespace GTester.Teacher
 			
 			this.testService = testService;
 			School = school;
-			// The dialog edits clones, so the rename on line 305 and any list changes touch only
+			// The dialog edits clones, so the rename in EditStudent and any list changes touch only
 			// these copies. The caller reads the result from Students after OK.
 			Students = new List<StudentDescriptor>(students.Count);
 			this.teacher = teacher;

@@ -6,12 +6,12 @@ using System.Security;
 using System.Security.Permissions;
 namespace GTester.Testing
 {
+    /// <summary>
+    /// Sort-into-categories view: answer labels are dragged from the right panel into one
+    /// category panel each on the left.
+    /// </summary>
     public partial class TestItemCategorizeControl : UserControl
     {
-        /// <summary>
-        /// Sort-into-categories view: answer labels are dragged from the right panel into one
-        /// category panel each on the left.
-        /// </summary>
         private TestItemCategorize testItem;
 
         /// <summary>

@@ -5,12 +5,12 @@ using System.Windows.Forms;
 
 namespace GTester.Testing
 {
+    /// <summary>
+    /// Fill-in-the-gaps view: task parts become labels with one text box between each pair of
+    /// parts.
+    /// </summary>
     public partial class TestItemInsertControl : UserControl
     {
-        /// <summary>
-        /// Fill-in-the-gaps view: task parts become labels with one text box between each pair of
-        /// parts.
-        /// </summary>
         private TestItemInsert testItem;
 
         private int previousPanelWidth;
