@@ -342,8 +342,8 @@ namespace GTester.Testing
                 curDraggedLabel.Location.X,
                 (sender as Label).Location.Y);
 
-            // Mouse coordinates here are relative to the label, as in later MouseMove events, so
-            // deltas are label-relative.
+            // Mouse coordinates here are relative to the label, as the pointer answer_MouseMove
+            // takes from the screen, so deltas are label-relative.
             curDragPosition = e.Location;
         }
 
@@ -367,8 +367,11 @@ namespace GTester.Testing
             try
             {
 
-                int deltaX = e.X - curDragPosition.X;
-                int deltaY = e.Y - curDragPosition.Y;
+                // Mono hands captured moves in another window's coordinates, so the pointer is
+                // taken from the screen.
+                Point pointer = label.PointToClient(Control.MousePosition);
+                int deltaX = pointer.X - curDragPosition.X;
+                int deltaY = pointer.Y - curDragPosition.Y;
 
                 if (deltaX == 0 && deltaY == 0)
                     return;
