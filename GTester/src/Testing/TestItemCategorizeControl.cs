@@ -357,9 +357,12 @@ namespace GTester.Testing
 
             Label label = sender as Label;
 
+            // Under Mono the move queued while the label changes parent can reach the label under
+            // the pointer; once dragging, such a move is skipped.
             if (label != curDraggedLabel)
             {
-                ClearDragging();
+                if (!weMoved)
+                    ClearDragging();
                 return;
             }
 
@@ -403,6 +406,9 @@ namespace GTester.Testing
                         curDraggedLabelsParentPanel = parentPanel;
 
                         label.BringToFront();
+                        // Mono drops the capture when the parent changes; it is taken again.
+                        label.Capture = false;
+                        label.Capture = true;
                         weMoved = true;
                     }
 
